@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Diagnostics;
 using System.Threading;
-using eBayDesktopAuction.eBayWS;
 
 namespace eBayDesktopAuction
 {

@@ -230,11 +230,11 @@ namespace eBayDesktopAuction
 				lblTotal.Visible = true;
 				lblTotal.Text = "Total Bidding: " + resultsColl.Count + " items";
 
-				SingleBidDisplay resultDisplay;
+				SingleSearchResultDisplay resultDisplay;
 				foreach(eBaySearchResult sErb in resultsColl)
 				{
 					//create display
-					resultDisplay = new SingleBidDisplay(sErb);
+					resultDisplay = new SingleSearchResultDisplay(sErb);
 					resultDisplay.MouseWheel += new MouseEventHandler(resultDisplay_MouseWheel);
 
 					//set sizer
@@ -242,7 +242,7 @@ namespace eBayDesktopAuction
 					resultDisplay.Anchor = AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top;
 
 					resultDisplay.Location = new Point(0, y);	
-					resultDisplay.Bid+=new SingleBidDisplay.BidDelegate(resultDisplay_Bid);
+					resultDisplay.Bid+=new SingleSearchResultDisplay.BidDelegate(resultDisplay_Bid);
 						
 					//increase y for next display
 					y += resultDisplay.Height;

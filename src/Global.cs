@@ -2,8 +2,6 @@ namespace eBayDesktopAuction
 {
 	using System;
     using System.Windows.Forms;
-    using eBay.Service.Call;
-    using eBay.Service.Core.Soap;
     using Microsoft.Win32;
 
     

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Net;
 
 
@@ -248,8 +249,9 @@ namespace eBayDesktopAuction
 			try
 			{
 				WebClient web = new WebClient();
-				// Synchronous network read on whatever thread reads Picture.
-				picture = new Bitmap(web.OpenRead(pictureUrl));
+				// Synchronous network read on whatever thread reads Picture. The picture is read
+				// whole, which frees the connection for the next request.
+				picture = new Bitmap(new MemoryStream(web.DownloadData(pictureUrl)));
 			}
 			catch
 			{

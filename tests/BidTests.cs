@@ -1,0 +1,186 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Xunit;
+
+namespace eBayDesktopAuction.Tests
+{
+	public class BidTests
+	{
+		public BidTests()
+		{
+			Helpers.UseSite(0, "http://cgi.ebay.com/ws/eBayISAPI.dll?ViewItem&item={0}");
+		}
+
+		private static BidViewer ShowBids(out Form form)
+		{
+			BidViewer viewer = new BidViewer();
+			form = Helpers.Show(viewer);
+			Label loading = Helpers.Find<Label>(viewer, "lblLoading");
+			Assert.True(Helpers.WaitFor(() => !loading.Visible || !loading.Text.StartsWith("Loading")), loading.Text);
+			return viewer;
+		}
+
+		[Fact]
+		public void MyBidsListsTheUsersBidsAndRefreshes()
+		{
+			eBayUser user = Helpers.LogIn("bidder");
+			eBay.PlaceOffer("110000000003", "Bid", 85, 1);
+			Form form;
+			BidViewer viewer = ShowBids(out form);
+			Label total = Helpers.Find<Label>(viewer, "lblTotal");
+			Assert.Equal("Total Bidding: 1 items", total.Text);
+			Assert.Equal("Vintage Nikon F Camera with 50mm Lens", Helpers.Find<LinkLabel>(viewer, "lblTitle").Text);
+
+			eBay.PlaceOffer("110000000023", "Bid", 20, 1);
+			Helpers.Find<Button>(viewer, "btnRefresh").PerformClick();
+			Assert.True(Helpers.WaitFor(() => total.Visible && total.Text == "Total Bidding: 2 items"));
+			form.Close();
+		}
+
+		[Fact]
+		public void MyBidsShowsTheServersErrorText()
+		{
+			Settings.LoggedInUser = new eBayUser("stranger", DateTime.Now.AddDays(30), "unknown-token");
+			Form form;
+			BidViewer viewer = ShowBids(out form);
+			Assert.Equal("eBay gave the following error:  931 : Auth token is invalid. - Validation of the authentication token in API request failed.", Helpers.Find<Label>(viewer, "lblLoading").Text);
+			form.Close();
+		}
+
+		private static BidControl StartBidding(eBaySearchResult item, out Form form)
+		{
+			BidControl bid = new BidControl();
+			form = Helpers.Show(bid);
+			Assert.True(bid.StartBiddingProcess(item));
+			Label info = Helpers.Find<Label>(bid, "lblInfo");
+			Assert.True(Helpers.WaitFor(() => !info.Text.StartsWith("Retrieving")), info.Text);
+			return bid;
+		}
+
+		private static void Offer(BidControl bid, string amount, string quantity)
+		{
+			Helpers.Find<TextBox>(bid, "txtPrice").Text = amount;
+			Helpers.Find<TextBox>(bid, "txtQuantity").Text = quantity;
+			Helpers.Find<Button>(bid, "btnBid").PerformClick();
+		}
+
+		[Fact]
+		public void BidIsPlacedAndAnsweredThenThePanelCloses()
+		{
+			Helpers.LogIn("winner");
+			eBaySearchResult item = Helpers.Item("yashica", "110000000010");
+			Form form;
+			BidControl bid = StartBidding(item, out form);
+			Assert.Equal("The current price is $14.50. You must place a minimum bid of $14.50.", Helpers.Find<Label>(bid, "lblInfo").Text);
+			bool closed = false;
+			bid.CancelClicked += delegate { closed = true; };
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				Offer(bid, "20", "1");
+				Assert.True(Helpers.WaitFor(() => closed), boxes.All);
+				Assert.Equal("You are currently the high bidder.\n\nCurrent Price is 14.5.\n\n", boxes.All);
+			}
+			Assert.Equal(1, eBay.ActiveBidItems().Count);
+			form.Close();
+		}
+
+		[Fact]
+		public void FixedPriceItemIsBought()
+		{
+			Helpers.LogIn("buyer");
+			eBaySearchResult item = Helpers.Item("pentax", "110000000007");
+			Form form;
+			BidControl bid = StartBidding(item, out form);
+			TextBox price = Helpers.Find<TextBox>(bid, "txtPrice");
+			Assert.False(price.Enabled);
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				Offer(bid, price.Text, "2");
+				Assert.True(Helpers.WaitFor(() => boxes.Texts.Count > 0));
+				Assert.Equal("You have now agreed to purchase this item.", boxes.All);
+			}
+			eBay.UpdateItemPrice(item);
+			Assert.Equal(8, item.Quantity);
+			form.Close();
+		}
+
+		[Fact]
+		public void AmountAndQuantityAreCheckedBeforeSending()
+		{
+			Helpers.LogIn("careless");
+			eBaySearchResult item = Helpers.Item("olympus", "110000000008");
+			Form form;
+			BidControl bid = StartBidding(item, out form);
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				Offer(bid, "5", "one");
+				Offer(bid, "five", "1");
+				Offer(bid, "5", "2");
+				Offer(bid, "0.50", "1");
+				Assert.True(Helpers.WaitFor(() => boxes.Texts.Count == 4));
+				Assert.Equal(new object[] { "Invalid Quantity entered.", "Invalid Bid Amount entered.", "Invalid Quantity entered.", "You must enter a bid of at least $0.99" }, boxes.Texts.ToArray());
+			}
+			Assert.Equal(0, eBay.ActiveBidItems().Count);
+			form.Close();
+		}
+
+		[Fact]
+		public void RefusedBidIsShownAndTheInputsComeBack()
+		{
+			Helpers.LogIn("late");
+			eBaySearchResult item = Helpers.Item("marantz", "110000000016");
+			Form form;
+			BidControl bid = StartBidding(item, out form);
+			eBayUser late = Settings.LoggedInUser;
+			Helpers.LogIn("early");
+			eBay.PlaceOffer(item.ID, "Bid", 30, 1);
+			Settings.LoggedInUser = late;
+			TextBox price = Helpers.Find<TextBox>(bid, "txtPrice");
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				Offer(bid, "1", "1");
+				Assert.True(Helpers.WaitFor(() => boxes.Texts.Count > 0 && price.Enabled));
+				Assert.StartsWith("eBay returned the following error message:\n\n12206 : Bid too low.", boxes.All);
+			}
+			Assert.True(Helpers.Find<Button>(bid, "btnBid").Enabled);
+			form.Close();
+		}
+
+		[Fact]
+		public void ListingThatTakesNoOffersIsRefused()
+		{
+			Helpers.LogIn("advertiser");
+			eBaySearchResult ad = Helpers.Item("rca", "110000000013");
+			Assert.Equal(eBayListingType.AdType, ad.ListingType);
+			BidControl bid = new BidControl();
+			Form form = Helpers.Show(bid);
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				Assert.False(bid.StartBiddingProcess(ad));
+				Assert.Equal("It is not currently possible to place an offer on this item using this tool.", boxes.All);
+			}
+			form.Close();
+		}
+
+		[Fact]
+		public void SetRuNamePrintsTheRuNameAndTheAnswer()
+		{
+			System.IO.StringWriter output = new System.IO.StringWriter();
+			System.IO.TextWriter console = Console.Out;
+			Console.SetOut(output);
+			try
+			{
+				eBay.SetRuName("developer", "secret");
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			string[] lines = output.ToString().Split('\n');
+			Guid ruName;
+			Assert.True(Guid.TryParse(lines[0].Trim(), out ruName));
+			Assert.Contains("<Ack>Success</Ack>", lines[1]);
+		}
+	}
+}
