@@ -317,10 +317,9 @@ namespace eBayDesktopAuction
 				{					
 					foreach(int i in Settings.BiddingReminderIntervals)
 					{
-						// The break stops at the first interval in
-						// Settings.BiddingReminderIntervals, in list order, that the time left is
-						// under. So on each tick an item is checked against only that one
-						// interval, even if it is also under later intervals.
+						// The intervals run shortest first, so the break stops at the nearest
+						// interval that the time left is under, and each tick an item is
+						// checked against only that one.
 						if(sErb.TotalMinutesLeft < i)
 						{
 							// The key "ID_interval" makes each reminder fire once per item and

@@ -18,10 +18,11 @@ namespace eBayDesktopAuction
         private static string serverUrl;
         private static string signInUrl;
         /// <summary>
-        /// Checked against the time left before an auction ends; each value is paired with an item
-        /// in BiddingRemindersDisplayed so a reminder is shown once.
+        /// Checked against the time left before an auction ends, nearest first, so the first
+        /// interval the time left is under is the one to remind of; each value is paired with an
+        /// item in BiddingRemindersDisplayed so a reminder is shown once.
         /// </summary>
-        private static int[] biddingReminderIntervals = new int[] { 60, 30, 10, 5 }; // In minutes
+        private static int[] biddingReminderIntervals = new int[] { 5, 10, 30, 60 }; // In minutes
         /// <summary>
         /// Only the reference is read-only; callers add and remove entries through the getter, and
         /// ArrayList is not thread-safe.
@@ -62,7 +63,7 @@ namespace eBayDesktopAuction
         }
         /// <summary>
         /// An array of the intervals of time before the end of the auction that we should notify the
-        /// user that there is only X minutes left to bid on the item.
+        /// user that there is only X minutes left to bid on the item, shortest first.
         /// </summary>
         public static int[] BiddingReminderIntervals 
         { 

@@ -316,9 +316,10 @@ namespace eBayDesktopAuction
 
 		private void btnBid_Click(object sender, System.EventArgs e)
 		{
-			// The bid button, the buy-now badge and the photo all open the same listing page as
-			// the title.
-			lblTitle_LinkClicked(null, null);
+			// The bid button and the buy-now badge hand this result to whoever listens, which
+			// opens the bid panel. The photo opens the same listing page as the title.
+			if (Bid != null)
+				Bid(result);
 		}
 
 	}

@@ -48,6 +48,23 @@ namespace eBayDesktopAuction.Tests
 			form.Close();
 		}
 
+		[Fact]
+		public void ReminderShowsTheNearestIntervalOnceAfterAnEarlierOne()
+		{
+			Helpers.LogIn("reminded");
+			eBay.PlaceOffer("110000000002", "Bid", 12, 1);
+			Settings.BiddingRemindersDisplayed.Add("110000000002_60");
+			Settings.MainSystemTray = new SysTray("Reminders", SystemIcons.Application);
+			Form form;
+			ShowBids(out form);
+			Assert.True(Helpers.WaitFor(() => Settings.BiddingRemindersDisplayed.Contains("110000000002_10"), 5000));
+			Helpers.WaitFor(() => false, 2500);
+			Assert.Equal(2, Settings.BiddingRemindersDisplayed.Count);
+			form.Close();
+			Settings.MainSystemTray.Dispose();
+			Settings.MainSystemTray = null;
+		}
+
 		private static BidControl StartBidding(eBaySearchResult item, out Form form)
 		{
 			BidControl bid = new BidControl();

@@ -82,6 +82,23 @@ namespace eBayDesktopAuction.Tests
 		}
 
 		[Fact]
+		public void BidNowOnAResultRowRaisesBidClickedWithItsItem()
+		{
+			eBaySearchResultCollection results = eBay.SearchListings("yashica", Settings.MaxResults, 1);
+			SearchResultsViewer viewer = new SearchResultsViewer();
+			Form form = Helpers.Show(viewer);
+			eBaySearchResult clicked = null;
+			viewer.BidClicked += delegate(eBaySearchResult s) { clicked = s; };
+			viewer.DisplayResults(results);
+			using (new Helpers.MessageBoxes())
+			{
+				Helpers.Find<Button>(viewer, "btnBid").PerformClick();
+			}
+			Assert.Same(results[0], clicked);
+			form.Close();
+		}
+
+		[Fact]
 		public void PopularKeywordsComeFromTheSitesTitles()
 		{
 			string[] words = eBay.GetTopKeywords(5);
