@@ -432,12 +432,15 @@ namespace eBayDesktopAuction
 		private void btnSearch_Click(object sender, System.EventArgs e)
 		{
 			string query = cboQuery.Text.Trim();
-			searches.Remove(query);
-			searches.Insert(0, query);
-			if(searches.Count > Settings.MaxSearchesToRemember)
-				searches.RemoveAt(searches.Count - 1);
-			FillQueryList();
-			cboQuery.Text = query;
+			if(query != "")
+			{
+				searches.Remove(query);
+				searches.Insert(0, query);
+				if(searches.Count > Settings.MaxSearchesToRemember)
+					searches.RemoveAt(searches.Count - 1);
+				FillQueryList();
+				cboQuery.Text = query;
+			}
 
 			StartSearch(query, 1);
 		}
