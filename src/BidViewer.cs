@@ -76,6 +76,7 @@ namespace eBayDesktopAuction
 			// 
 			// lblTotal
 			// 
+			this.lblTotal.Anchor = (System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left);
 			this.lblTotal.Location = new System.Drawing.Point(0, 256);
 			this.lblTotal.Name = "lblTotal";
 			this.lblTotal.Size = new System.Drawing.Size(168, 23);

@@ -122,6 +122,9 @@ namespace eBayDesktopAuction {
 		/// because DisplayResults may have left the no-results notice in it.
 		/// </summary>
 		public void ShowCancelButton(bool show) {
+			// Mono's layout leaves a hidden anchored control where it was, so the link is put back
+			// below the results here.
+			lblCancel.Top = panel.Bottom + 8;
 			lblCancel.Visible = show;
 			lblCancel.Text = "Cancel Search";
 			lblTotal.Visible = !show;

@@ -558,25 +558,35 @@ namespace eBayDesktopAuction
 			}
 			httpReq.Timeout = Settings.RequestTimeout;
 			
-			//Obtain the request/response streams
-			Stream RequestStream = httpReq.GetRequestStream();
-			WebResponse WebResp;
-			//Write Request - Get Response!
-			RequestStream.Write(RequestBytes,0,RequestBytes.Length);
-			RequestStream.Close();
-			WebResp = httpReq.GetResponse();
+			try
+			{
+				//Obtain the request/response streams
+				Stream RequestStream = httpReq.GetRequestStream();
+				WebResponse WebResp;
+				//Write Request - Get Response!
+				RequestStream.Write(RequestBytes,0,RequestBytes.Length);
+				RequestStream.Close();
+				WebResp = httpReq.GetResponse();
 			
-			//Stream to read reply
-			RequestStream = WebResp.GetResponseStream();
-			StreamReader sr = new StreamReader(RequestStream);
+				//Stream to read reply
+				RequestStream = WebResp.GetResponseStream();
+				StreamReader sr = new StreamReader(RequestStream);
 						
-			//Convert to an XMLDocument
-			XmlDocument resp = new XmlDocument();
-			resp.LoadXml(sr.ReadToEnd());
-			sr.Close();
-			RequestStream.Close();
+				//Convert to an XMLDocument
+				XmlDocument resp = new XmlDocument();
+				resp.LoadXml(sr.ReadToEnd());
+				sr.Close();
+				RequestStream.Close();
 
-			return resp;
+				return resp;
+			}
+			catch
+			{
+				// Under Mono a request whose thread is aborted, such as a cancelled search, keeps
+				// its connection until the request itself is aborted.
+				httpReq.Abort();
+				throw;
+			}
 		}
 
 	}

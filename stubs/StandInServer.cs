@@ -120,7 +120,9 @@ namespace AuctionStandIn
 			catch (Exception e)
 			{
 				Log.WriteLine("Error: " + e.Message);
-				Send(context, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message));
+				// A client that went away mid-answer (a cancelled search) can be sent nothing more.
+				try { Send(context, 500, "text/plain", Encoding.UTF8.GetBytes(e.Message)); }
+				catch (Exception) { context.Response.Abort(); }
 			}
 		}
 
@@ -314,10 +316,20 @@ namespace AuctionStandIn
 			{
 				if (l.IsFixedPrice)
 					throw new ApiError("12218", "Not an auction.", "Bids can only be placed on auction listings.");
-				if (amount < l.MinimumToBid)
-					throw new ApiError("12206", "Bid too low.", "Your bid must be at least " + Money(l.MinimumToBid) + " " + l.Currency + ".");
-				l.PlaceBid(user, amount, quantity);
-				highBidder = l.Ranked[0].User;
+				if (l.BuyItNowPrice > 0 && amount >= l.BuyItNowPrice)
+				{
+					// A bid that reaches the buy-it-now price buys the listing at that price and ends it.
+					l.Price = l.BuyItNowPrice;
+					l.EndTime = DateTime.UtcNow;
+					highBidder = user;
+				}
+				else
+				{
+					if (amount < l.MinimumToBid)
+						throw new ApiError("12206", "Bid too low.", "Your bid must be at least " + Money(l.MinimumToBid) + " " + l.Currency + ".");
+					l.PlaceBid(user, amount, quantity);
+					highBidder = l.Ranked[0].User;
+				}
 			}
 			else
 			{

@@ -103,7 +103,7 @@ namespace eBayDesktopAuction.Tests
 		}
 
 		[Fact]
-		public void FixedPriceItemIsBought()
+		public void FixedPriceItemAndBuyItNowAuctionAreBought()
 		{
 			Helpers.LogIn("buyer");
 			eBaySearchResult item = Helpers.Item("pentax", "110000000007");
@@ -119,6 +119,19 @@ namespace eBayDesktopAuction.Tests
 			}
 			eBay.UpdateItemPrice(item);
 			Assert.Equal(8, item.Quantity);
+			form.Close();
+
+			eBaySearchResult auction = Helpers.Item("hammond", "110000000021");
+			eBay.PlaceOffer(auction.ID, "Bid", 199.50, 1);
+			bid = StartBidding(auction, out form);
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(Helpers.Find<PictureBox>(bid, "picBuyItNow"), new object[] { EventArgs.Empty });
+				Helpers.Find<Button>(bid, "btnBid").PerformClick();
+				Assert.True(Helpers.WaitFor(() => boxes.Texts.Count > 0));
+				Assert.Equal("You have now agreed to purchase this item.", boxes.All);
+			}
+			Assert.Equal(0, eBay.ActiveBidItems().Count);
 			form.Close();
 		}
 

@@ -119,6 +119,34 @@ namespace eBayDesktopAuction.Tests
 		}
 
 		[Fact]
+		public void CancelledSearchesLeaveConnectionsForTheNextRequest()
+		{
+			System.Net.Sockets.TcpListener stalled = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			stalled.Start();
+			Settings.ServerURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)stalled.LocalEndpoint).Port + "/ws/api.dll";
+			try
+			{
+				// The server never answers; each search is aborted as Cancel Search does. Two
+				// connections per host are allowed, so a third request only connects if the
+				// aborted ones were let go.
+				for (int i = 0; i < 3; i++)
+				{
+					System.Threading.Thread search = new System.Threading.Thread(delegate() { try { eBay.SearchListings("radio", 10, 1); } catch (Exception) {} });
+					search.Start();
+					Assert.True(Helpers.WaitFor(() => stalled.Pending(), 5000), "request " + (i + 1) + " never connected");
+					stalled.AcceptSocket();
+					search.Abort();
+					search.Join();
+				}
+			}
+			finally
+			{
+				Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
+				stalled.Stop();
+			}
+		}
+
+		[Fact]
 		public void CommissionLinkWrapsTheWholeUrlOnlyWhenTheSiteHasAnAid()
 		{
 			string url = "http://www.ebay.com/?a=1&b=2";
