@@ -583,8 +583,12 @@ namespace eBayDesktopAuction
 			catch
 			{
 				// Under Mono a request whose thread is aborted, such as a cancelled search, keeps
-				// its connection until the request itself is aborted.
+				// its connection until the request itself is aborted, and the abort arrives wrapped
+				// in a WebException; it is raised again so that callers ignore it as they ignore
+				// ThreadAbortException.
 				httpReq.Abort();
+				if ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
+					System.Threading.Thread.CurrentThread.Abort();
 				throw;
 			}
 		}

@@ -487,10 +487,7 @@ namespace eBayDesktopAuction
 			}
 			catch(Exception exp)
 			{
-				// Under Mono the abort of a cancelled or replaced search can arrive wrapped in
-				// another exception; that search says nothing.
-				if((Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) == 0)
-					this.Invoke(new searchFailedDelegate(this.SearchFailed), new object[]{"An unexpected error occured:\n\n" + exp.Message});
+				this.Invoke(new searchFailedDelegate(this.SearchFailed), new object[]{"An unexpected error occured:\n\n" + exp.Message});
 			}
 		}
 

@@ -82,9 +82,9 @@ namespace AuctionStandIn
 		{
 			HttpListenerRequest request = context.Request;
 			string path = request.Url.AbsolutePath;
-			string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
 			try
 			{
+				string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
 				if (request.HttpMethod == "GET" && path.StartsWith("/pictures/"))
 				{
 					Log.WriteLine("GET " + path);
