@@ -43,11 +43,15 @@ namespace eBayDesktopAuction
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
-			// Stop the details fetch first, so it cannot Invoke back into a control that is being
-			// disposed.
+			// Stop the details fetch and the offer first, so neither can Invoke back into a control
+			// that is being disposed.
 			if( getItemDetailsThread != null && getItemDetailsThread.IsAlive)
 			{
 				getItemDetailsThread.Abort();
+			}
+			if( placeBidThread != null && placeBidThread.IsAlive)
+			{
+				placeBidThread.Abort();
 			}
 			if( disposing )
 			{
@@ -341,9 +345,9 @@ namespace eBayDesktopAuction
 			else if(item.ListingType == eBayListingType.FixedPriceItem)
 			{
 				lblInfo.Text = string.Format("This listing is a Fixed Price item for {0}.",item.PriceString);
-				// With comma grouping, "N" turns 1234.5 into "1,234.50". Removing the commas gives
-				// "1234.50", which parses back in PlaceBid.
-				txtPrice.Text = item.Price.ToString("N").Replace(",","");;
+				// With comma grouping, "N" turns 1234.5 into "1,234.50". Removing the culture's group
+				// separators gives "1234.50", which parses back in PlaceBid.
+				txtPrice.Text = item.Price.ToString("N").Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator,"");;
 				txtPrice.Enabled = false;
 			}
 
@@ -505,9 +509,9 @@ namespace eBayDesktopAuction
 			
 			//Show result message
 			string message = "";
-			// A fixed price listing, or an amount equal to the updated price on a buy-it-now
+			// A fixed price listing, or an amount equal to the buy-it-now price on a buy-it-now
 			// listing, is reported as a purchase.
-			if(this.item.ListingType == eBayListingType.FixedPriceItem || (item.IsBuyItNow && double.Parse(this.txtPrice.Text) == item.Price))
+			if(this.item.ListingType == eBayListingType.FixedPriceItem || (item.IsBuyItNow && double.Parse(this.txtPrice.Text) == item.BuyItNowPrice))
 			{
 				message = "You have now agreed to purchase this item.";
 			}

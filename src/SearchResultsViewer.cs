@@ -132,7 +132,9 @@ namespace eBayDesktopAuction {
 		}
 
 		public void Clear() {
-			panel.Controls.Clear();
+			// Each display is disposed, which takes it out of the panel and stops its picture download.
+			while(panel.Controls.Count > 0)
+				panel.Controls[0].Dispose();
 			lblTotal.Visible = false;
 			lblPrevious.Visible = false;
 		}

@@ -11,12 +11,12 @@ namespace eBayDesktopAuction
 	public class eBay
 	{
 		/// <summary>
-		/// Without an AID for the current site, the link is returned unchanged. Otherwise the whole
-		/// URL is URL-encoded into the loc parameter, so its own query string survives.
+		/// Without a current site or an AID for it, the link is returned unchanged. Otherwise the
+		/// whole URL is URL-encoded into the loc parameter, so its own query string survives.
 		/// </summary>
 		public static string GetCommissionLink(string url)
 		{
-			if (Settings.CurrentSite.AID == null || Settings.CurrentSite.AID == "")
+			if (Settings.CurrentSite == null || Settings.CurrentSite.AID == null || Settings.CurrentSite.AID == "")
 			{
 				return url;
 			}
@@ -117,7 +117,7 @@ namespace eBayDesktopAuction
 						r.Title = item["Title"].InnerText;
 
 						XmlNode selling = item["SellingStatus"];
-						r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText);
+						r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 						r.Currency = selling["CurrentPrice"].GetAttribute("currencyID");
 					
 						try
@@ -173,7 +173,7 @@ namespace eBayDesktopAuction
 						{
 							try
 							{
-								r.BuyItNowPrice = System.Convert.ToDouble(item["BuyItNowPrice"].InnerText);
+								r.BuyItNowPrice = System.Convert.ToDouble(item["BuyItNowPrice"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							catch{}
 						}
@@ -238,7 +238,7 @@ namespace eBayDesktopAuction
 							r.Title = sr["Title"].InnerText;
 
 							XmlNode selling = sr["SellingStatus"];
-							r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText);
+							r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 							r.Currency = selling["CurrentPrice"].GetAttribute("currencyID");
 							try
 							{
@@ -260,7 +260,7 @@ namespace eBayDesktopAuction
 							{
 								try
 								{
-									r.BuyItNowPrice = System.Convert.ToDouble(sr["BuyItNowPrice"].InnerText);
+									r.BuyItNowPrice = System.Convert.ToDouble(sr["BuyItNowPrice"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 								}
 								catch{}
 							}
@@ -279,7 +279,7 @@ namespace eBayDesktopAuction
 							XmlNode BiddingDetails = sr["BiddingDetails"];
 							try
 							{
-								r.MaxBid = Double.Parse(BiddingDetails["MaxBid"].InnerText);
+								r.MaxBid = Double.Parse(BiddingDetails["MaxBid"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 							}
 							catch {}
 							try
@@ -316,7 +316,7 @@ namespace eBayDesktopAuction
 			cmd += "<ItemID>" + itemID + "</ItemID>";
 			cmd += "<Offer>";
 			cmd += "  <Action>" + action + "</Action>";
-			cmd += "  <MaxBid>" + amount.ToString() + "</MaxBid>";
+			cmd += "  <MaxBid>" + amount.ToString(System.Globalization.CultureInfo.InvariantCulture) + "</MaxBid>";
 			cmd += "  <Quantity>" + quantity.ToString() + "</Quantity>";
 			cmd += "</Offer>";
 			cmd += "</PlaceOfferRequest>";
@@ -340,13 +340,13 @@ namespace eBayDesktopAuction
 			
 			eBayBidResponse r = new eBayBidResponse();
 			XmlNode selling = resp["SellingStatus"];
-			r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText);
+			r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			r.Currency = selling["CurrentPrice"].GetAttribute("currencyID");
 			// HighBidder/UserID is required. A response without it throws NullReferenceException.
 			r.HighBidder = selling["HighBidder"]["UserID"].InnerText;
 			try
 			{
-				r.MinimumToBid = System.Convert.ToDouble(selling["MinimumToBid"].InnerText);
+				r.MinimumToBid = System.Convert.ToDouble(selling["MinimumToBid"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch{}
 			try
@@ -389,13 +389,13 @@ namespace eBayDesktopAuction
 			XmlNode selling = Item["SellingStatus"];
 			try
 			{
-				r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText);
+				r.Price = System.Convert.ToDouble(selling["CurrentPrice"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 				r.Currency = selling["CurrentPrice"].GetAttribute("currencyID");
 			}
 			catch {}
 			try
 			{
-				r.MinimumToBid = System.Convert.ToDouble(selling["MinimumToBid"].InnerText);
+				r.MinimumToBid = System.Convert.ToDouble(selling["MinimumToBid"].InnerText, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			catch{}
 

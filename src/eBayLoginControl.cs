@@ -43,8 +43,8 @@ namespace eBayDesktopAuction
 		Thread retrieveThread = null;
 
 		/// <summary>
-		/// Counts token fetches; after three, the attempt is reported as failed and the count
-		/// resets to zero.
+		/// Counts the token fetches since Continue; after three that fail, the attempt is reported
+		/// as failed and the count resets to zero. A success resets it too.
 		/// </summary>
 		int loginAttempts = 0;
 
@@ -367,6 +367,7 @@ namespace eBayDesktopAuction
 				if(user!=null)
 				{
 					Settings.LoggedInUser = user;
+					loginAttempts = 0;
 					this.Invoke(new basicDelegate(LoginSuccess));
 				}
 			}
@@ -374,8 +375,7 @@ namespace eBayDesktopAuction
 			{
 				Console.WriteLine("Cannot Login: "+e.Message);
 			}
-			// Runs after both success and failure, so three attempts end the process even when an
-			// earlier one logged in.
+			// A success has reset the count, so only three failed attempts end the process.
 			if(loginAttempts >= 3)
 			{
 				loginAttempts = 0;
@@ -439,8 +439,10 @@ namespace eBayDesktopAuction
 
 		private void btnContinue_Click(object sender, System.EventArgs e)
 		{
-			// Cleared so the timer's check treats this as a fresh attempt.
+			// Cleared so the timer's check treats this as a fresh attempt, with three tries of its
+			// own.
 			Settings.LoggedInUser = null;
+			loginAttempts = 0;
 			panelRetrieving.Visible = true;
 			panelRetrieving.Location = panelLogin.Location;
 			panelWaiting.Visible = false;

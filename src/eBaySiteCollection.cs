@@ -30,6 +30,7 @@ namespace eBayDesktopAuction
 			Stream stream = Assembly.GetEntryAssembly().GetManifestResourceStream("eBayDesktopAuction.eBaySites.xml");
 			XmlDocument doc = new XmlDocument();
 			doc.Load(stream);
+			stream.Close();
 			XmlNode root = doc["eBaySites"];
 			// An absent or empty root leaves the collection empty after Clear.
 			if(root!=null && root.ChildNodes.Count>0)

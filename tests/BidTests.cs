@@ -103,6 +103,83 @@ namespace eBayDesktopAuction.Tests
 		}
 
 		[Fact]
+		public void BidThatBecomesThePriceOfABuyItNowAuctionIsNotAPurchase()
+		{
+			Helpers.LogIn("opener");
+			Form form;
+			BidControl bid = StartBidding(Helpers.Item("timex", "110000000025"), out form);
+			using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+			{
+				Offer(bid, "4.99", "1");
+				Assert.True(Helpers.WaitFor(() => boxes.Texts.Count > 0));
+				Assert.Equal("You are currently the high bidder.\n\nCurrent Price is 4.99.\n\n", boxes.All);
+			}
+			form.Close();
+		}
+
+		[Fact]
+		public void PricesAndBidsKeepTheirValueUnderACommaDecimalCulture()
+		{
+			System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+			System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Helpers.LogIn("european");
+				eBaySearchResult item = Helpers.Item("seiko", "110000000024");
+				Assert.Equal(4.99, item.Price);
+				Form form;
+				BidControl bid = StartBidding(item, out form);
+				Assert.Equal(4.99, item.MinimumToBid);
+				using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+				{
+					Offer(bid, "5,50", "1");
+					Assert.True(Helpers.WaitFor(() => boxes.Texts.Count > 0));
+					Assert.StartsWith("You are currently the high bidder.", boxes.All);
+				}
+				form.Close();
+				Assert.Equal(5.5, eBay.ActiveBidItems()[0].MaxBid);
+
+				bid = StartBidding(Helpers.Item("ray-ban", "110000000029"), out form);
+				Assert.Equal("49,00", Helpers.Find<TextBox>(bid, "txtPrice").Text);
+				form.Close();
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+				System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
+		public void DisposedPanelLetsGoOfAnOfferStillWaitingForItsAnswer()
+		{
+			Helpers.LogIn("leaving");
+			Form form;
+			BidControl bid = StartBidding(Helpers.Item("levi's", "110000000026"), out form);
+			System.Net.Sockets.TcpListener stalled = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			stalled.Start();
+			Settings.ServerURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)stalled.LocalEndpoint).Port + "/ws/api.dll";
+			try
+			{
+				Offer(bid, "2", "1");
+				Assert.True(Helpers.WaitFor(() => stalled.Pending(), 5000));
+				System.Net.Sockets.Socket offer = stalled.AcceptSocket();
+				form.Close();
+				// The offer's thread is stopped, so its request is dropped instead of waiting to
+				// report back into the disposed panel.
+				offer.ReceiveTimeout = 5000;
+				byte[] buffer = new byte[4096];
+				while (offer.Receive(buffer) > 0) {}
+				offer.Close();
+			}
+			finally
+			{
+				Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
+				stalled.Stop();
+			}
+		}
+
+		[Fact]
 		public void FixedPriceItemAndBuyItNowAuctionAreBought()
 		{
 			Helpers.LogIn("buyer");

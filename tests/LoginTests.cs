@@ -113,5 +113,48 @@ namespace eBayDesktopAuction.Tests
 			Assert.Equal(0, eBay.ActiveBidItems().Count);
 			form.Close();
 		}
+
+		[Fact]
+		public void EachRoundHasThreeTriesAndNoFailureFollowsASuccess()
+		{
+			Settings.LoggedInUser = null;
+			eBayLoginControl login = new eBayLoginControl();
+			bool loggedIn = false;
+			login.LoginSuccessful += delegate { loggedIn = true; };
+			Form form = Helpers.Show(login);
+			Helpers.Find<ComboBox>(login, "cboUsername").Text = "retrying";
+			System.Net.Sockets.TcpListener closing = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			closing.Start();
+			Settings.ServerURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)closing.LocalEndpoint).Port + "/ws/api.dll";
+			try
+			{
+				using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
+				{
+					// Two fetches fail and the round is cancelled; in the next round two fail
+					// again and the third brings the token.
+					for (int i = 0; i < 4; i++)
+					{
+						if (i % 2 == 0)
+						{
+							Helpers.Find<Button>(login, "btnCancel").PerformClick();
+							Helpers.Find<Panel>(login, "panelWaiting").Visible = true;
+							Helpers.Find<Button>(login, "btnContinue").PerformClick();
+						}
+						Assert.True(Helpers.WaitFor(() => closing.Pending(), 10000), "fetch " + (i + 1) + " never came; " + boxes.All);
+						closing.AcceptSocket().Close();
+					}
+					Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
+					Assert.True(Helpers.WaitFor(() => loggedIn, 10000), boxes.All);
+					Helpers.WaitFor(() => boxes.Texts.Count > 1, 2000);
+					Assert.StartsWith("Login successful.", (string)Assert.Single(boxes.Texts));
+				}
+			}
+			finally
+			{
+				Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
+				closing.Stop();
+			}
+			form.Close();
+		}
 	}
 }
