@@ -156,9 +156,7 @@ namespace eBayDesktopAuction.Tests
 			Helpers.LogIn("leaving");
 			Form form;
 			BidControl bid = StartBidding(Helpers.Item("levi's", "110000000026"), out form);
-			System.Net.Sockets.TcpListener stalled = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			stalled.Start();
-			Settings.ServerURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)stalled.LocalEndpoint).Port + "/ws/api.dll";
+			System.Net.Sockets.TcpListener stalled = Helpers.UseSilentServer();
 			try
 			{
 				Offer(bid, "2", "1");
@@ -174,8 +172,7 @@ namespace eBayDesktopAuction.Tests
 			}
 			finally
 			{
-				Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
-				stalled.Stop();
+				Helpers.UseStandIn(stalled);
 			}
 		}
 

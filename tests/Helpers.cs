@@ -36,6 +36,24 @@ namespace eBayDesktopAuction.Tests
 			UseSite(0, "http://cgi.ebay.com/ws/eBayISAPI.dll?ViewItem&item={0}");
 		}
 
+		/// <summary>
+		/// Points the program at a listener of the test's own that answers nothing, until
+		/// UseStandIn.
+		/// </summary>
+		public static TcpListener UseSilentServer()
+		{
+			TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+			silent.Start();
+			Settings.ServerURL = "http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/ws/api.dll";
+			return silent;
+		}
+
+		public static void UseStandIn(TcpListener silent)
+		{
+			Settings.ServerURL = Server.BaseUrl + "ws/api.dll";
+			silent.Stop();
+		}
+
 		public static eBaySite UseSite(int id, string viewItemUrl)
 		{
 			eBaySite site = new eBaySite(id, "Site " + id);

@@ -123,9 +123,7 @@ namespace eBayDesktopAuction.Tests
 			login.LoginSuccessful += delegate { loggedIn = true; };
 			Form form = Helpers.Show(login);
 			Helpers.Find<ComboBox>(login, "cboUsername").Text = "retrying";
-			System.Net.Sockets.TcpListener closing = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			closing.Start();
-			Settings.ServerURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)closing.LocalEndpoint).Port + "/ws/api.dll";
+			System.Net.Sockets.TcpListener closing = Helpers.UseSilentServer();
 			try
 			{
 				using (Helpers.MessageBoxes boxes = new Helpers.MessageBoxes())
@@ -151,8 +149,7 @@ namespace eBayDesktopAuction.Tests
 			}
 			finally
 			{
-				Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
-				closing.Stop();
+				Helpers.UseStandIn(closing);
 			}
 			form.Close();
 		}

@@ -121,9 +121,7 @@ namespace eBayDesktopAuction.Tests
 		[Fact]
 		public void CancelledSearchesLeaveConnectionsForTheNextRequest()
 		{
-			System.Net.Sockets.TcpListener stalled = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-			stalled.Start();
-			Settings.ServerURL = "http://127.0.0.1:" + ((System.Net.IPEndPoint)stalled.LocalEndpoint).Port + "/ws/api.dll";
+			System.Net.Sockets.TcpListener stalled = Helpers.UseSilentServer();
 			try
 			{
 				// The server never answers; each search is aborted as Cancel Search does. Two
@@ -141,8 +139,7 @@ namespace eBayDesktopAuction.Tests
 			}
 			finally
 			{
-				Settings.ServerURL = Helpers.Server.BaseUrl + "ws/api.dll";
-				stalled.Stop();
+				Helpers.UseStandIn(stalled);
 			}
 		}
 
