@@ -132,7 +132,8 @@ namespace eBayDesktopAuction {
 		}
 
 		public void Clear() {
-			// Each display is disposed, which takes it out of the panel and stops its picture download.
+			// Each display is disposed, which takes it out of the panel and stops its picture
+			// download.
 			while(panel.Controls.Count > 0)
 				panel.Controls[0].Dispose();
 			lblTotal.Visible = false;
