@@ -6,7 +6,7 @@ namespace eBayDesktopAuction {
 
   public class SearchResultsViewer : System.Windows.Forms.UserControl {
 		private System.Windows.Forms.Panel panel;
-		private System.Windows.Forms.LinkLabel lblTotal;
+		private System.Windows.Forms.LinkLabel lblNext;
 		private System.Windows.Forms.LinkLabel lblCancel;
 		private System.Windows.Forms.LinkLabel lblPrevious;
 		private System.Windows.Forms.Label lblInstruction;
@@ -39,7 +39,7 @@ namespace eBayDesktopAuction {
 		/// </summary>
 		private void InitializeComponent() {
       this.panel = new System.Windows.Forms.Panel();
-      this.lblTotal = new System.Windows.Forms.LinkLabel();
+      this.lblNext = new System.Windows.Forms.LinkLabel();
       this.lblCancel = new System.Windows.Forms.LinkLabel();
       this.lblPrevious = new System.Windows.Forms.LinkLabel();
       this.lblInstruction = new System.Windows.Forms.Label();
@@ -56,17 +56,17 @@ namespace eBayDesktopAuction {
       this.panel.Size = new System.Drawing.Size(304, 256);
       this.panel.TabIndex = 0;
       //
-      // lblTotal
+      // lblNext
       //
-      this.lblTotal.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
-      this.lblTotal.Location = new System.Drawing.Point(232, 264);
-      this.lblTotal.Name = "lblTotal";
-      this.lblTotal.Size = new System.Drawing.Size(72, 23);
-      this.lblTotal.TabIndex = 1;
-      this.lblTotal.TabStop = true;
-      this.lblTotal.Text = "Next >>>";
-      this.lblTotal.TextAlign = System.Drawing.ContentAlignment.TopRight;
-      this.lblTotal.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lblTotal_LinkClicked);
+      this.lblNext.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+      this.lblNext.Location = new System.Drawing.Point(232, 264);
+      this.lblNext.Name = "lblNext";
+      this.lblNext.Size = new System.Drawing.Size(72, 23);
+      this.lblNext.TabIndex = 1;
+      this.lblNext.TabStop = true;
+      this.lblNext.Text = "Next >>>";
+      this.lblNext.TextAlign = System.Drawing.ContentAlignment.TopRight;
+      this.lblNext.LinkClicked += new LinkLabelLinkClickedEventHandler(this.lblNext_LinkClicked);
       //
       // lblCancel
       //
@@ -107,7 +107,7 @@ namespace eBayDesktopAuction {
       this.BackColor = Color.White;
       this.Controls.Add(this.lblInstruction);
       this.Controls.Add(this.lblPrevious);
-      this.Controls.Add(this.lblTotal);
+      this.Controls.Add(this.lblNext);
       this.Controls.Add(this.panel);
       this.Controls.Add(this.lblCancel);
       this.Name = "SearchResultsViewer";
@@ -127,7 +127,7 @@ namespace eBayDesktopAuction {
 			lblCancel.Top = panel.Bottom + 8;
 			lblCancel.Visible = show;
 			lblCancel.Text = "Cancel Search";
-			lblTotal.Visible = !show;
+			lblNext.Visible = !show;
 			lblPrevious.Visible = !show;
 		}
 
@@ -136,7 +136,7 @@ namespace eBayDesktopAuction {
 			// download.
 			while(panel.Controls.Count > 0)
 				panel.Controls[0].Dispose();
-			lblTotal.Visible = false;
+			lblNext.Visible = false;
 			lblPrevious.Visible = false;
 		}
 		public void DisplayResults(eBaySearchResultCollection results) {
@@ -160,25 +160,25 @@ namespace eBayDesktopAuction {
 		
 			// Next is shown only if results lie beyond this page. For example, with 45 results,
 			// MaxResults 20 and page 2, 40 < 45 shows Next; on page 3, 60 hides it.
-			lblTotal.Visible = results.TotalNumberOfResults > results.PageNumber * Settings.MaxResults;
+			lblNext.Visible = results.TotalNumberOfResults > results.PageNumber * Settings.MaxResults;
 			lblPrevious.Visible = results.PageNumber > 1;
 		
 		
 			foreach(eBaySearchResult s in results) {
 			
-				SingleSearchResultDisplay item1 = new SingleSearchResultDisplay(s);
-				item1.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.resultDisplay_MouseWheel);
-				item1.Width = this.Width;
-				item1.Anchor = (AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right);
-				item1.Location = new System.Drawing.Point(0, y);
-				item1.Bid += new SingleSearchResultDisplay.BidDelegate(this.resultDisplay_Bid);
+				SingleSearchResultDisplay resultDisplay = new SingleSearchResultDisplay(s);
+				resultDisplay.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.resultDisplay_MouseWheel);
+				resultDisplay.Width = this.Width;
+				resultDisplay.Anchor = (AnchorStyles.Left | AnchorStyles.Top | AnchorStyles.Right);
+				resultDisplay.Location = new System.Drawing.Point(0, y);
+				resultDisplay.Bid += new SingleSearchResultDisplay.BidDelegate(this.resultDisplay_Bid);
 				// Each row starts where the previous one ended, so the rows stack one below
 				// another.
-				y += item1.Height ;
-				panel.Controls.Add(item1);
+				y += resultDisplay.Height ;
+				panel.Controls.Add(resultDisplay);
 			
 			}
-			lblTotal.Tag = results.Query;
+			lblNext.Tag = results.Query;
 
 		}
 
@@ -188,7 +188,7 @@ namespace eBayDesktopAuction {
 	
 		public event NextResultsHandler NextResultsEvent;
 
-		void lblTotal_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
+		void lblNext_LinkClicked(object sender, System.Windows.Forms.LinkLabelLinkClickedEventArgs e) {
 			// The stored page number is advanced in place, so a handler on page 2 is asked for
 			// page 3. This needs DisplayResults to have run first.
 			NextResultsEvent(res.Query, ++res.PageNumber);

@@ -29,7 +29,7 @@ namespace eBayDesktopAuction.Tests
 			Form form = Helpers.Show(viewer);
 			viewer.DisplayResults(page1);
 			Assert.False(Helpers.Find<LinkLabel>(viewer, "lblPrevious").Visible);
-			LinkLabel next = Helpers.Find<LinkLabel>(viewer, "lblTotal");
+			LinkLabel next = Helpers.Find<LinkLabel>(viewer, "lblNext");
 			Assert.True(next.Visible);
 			viewer.DisplayResults(page2);
 			Assert.False(next.Visible);
