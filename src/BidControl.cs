@@ -258,7 +258,7 @@ namespace eBayDesktopAuction
 			if(s.ListingType == eBayListingType.AdType ||
 				s.ListingType == eBayListingType.Half ||
 				s.ListingType == eBayListingType.PersonalOffer ||
-				s.ListingType == eBayListingType.Undefined )
+				s.ListingType == eBayListingType.Unknown )
 			{
 				MessageBox.Show(this,"It is not currently possible to place an offer on this item using this tool.","eBay Auction Desktop Search",MessageBoxButtons.OK,MessageBoxIcon.Warning);
 				return false;

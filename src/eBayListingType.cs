@@ -4,12 +4,11 @@ namespace eBayDesktopAuction
 {
 	/// <summary>
 	/// The listing types the auction site reports. Unknown is what a listing keeps when its type is
-	/// not recognised; Undefined is the same value under the name the bid panel refuses.
+	/// not recognised.
 	/// </summary>
 	public enum eBayListingType
 	{
 		Unknown,
-		Undefined = Unknown,
 		Chinese,
 		Dutch,
 		Auction,
