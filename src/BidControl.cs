@@ -347,7 +347,7 @@ namespace eBayDesktopAuction
 				lblInfo.Text = string.Format("This listing is a Fixed Price item for {0}.",item.PriceString);
 				// With comma grouping, "N" turns 1234.5 into "1,234.50". Removing the culture's group
 				// separators gives "1234.50", which parses back in PlaceBid.
-				txtPrice.Text = item.Price.ToString("N").Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator,"");;
+				txtPrice.Text = item.Price.ToString("N").Replace(System.Globalization.NumberFormatInfo.CurrentInfo.NumberGroupSeparator,"");
 				txtPrice.Enabled = false;
 			}
 

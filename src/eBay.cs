@@ -369,7 +369,7 @@ namespace eBayDesktopAuction
 			cmd += "<RequesterCredentials>";
 			cmd += "  <eBayAuthToken>" + Settings.LoggedInUser.Token + "</eBayAuthToken>";
 			cmd += "</RequesterCredentials>";
-			cmd += "<ItemID>" + r.ID + ""+ "</ItemID>";
+			cmd += "<ItemID>" + r.ID + "</ItemID>";
 			cmd += "</GetItemRequest>";
 
 			XmlDocument doc = PerformEbayRequest(cmd, "GetItem");
@@ -528,12 +528,11 @@ namespace eBayDesktopAuction
 		/// </summary>
 		public static XmlDocument PerformEbayRequest(string xml, string CallName)
 		{
-			string objectOut = xml;
             //Convert to UTF-8 Byte String and Set Request Parameters
             System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
-			int length = encoding.GetByteCount(objectOut);
+			int length = encoding.GetByteCount(xml);
 			byte[] RequestBytes = new byte[length];
-			System.Text.Encoding.UTF8.GetBytes(objectOut, 0, objectOut.Length, RequestBytes, 0);
+			System.Text.Encoding.UTF8.GetBytes(xml, 0, xml.Length, RequestBytes, 0);
 
 			//Build Request Header
 			HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(Settings.ServerURL);
