@@ -76,7 +76,7 @@ namespace eBayDesktopAuction.Tests
 		/// </summary>
 		public static eBaySearchResult Item(string query, string itemID)
 		{
-			foreach (eBaySearchResult r in eBay.SearchListings(query, 50, 1))
+			foreach (eBaySearchResult r in eBay.SearchListings(query, Settings.MaxResults, 1))
 			{
 				if (r.ID == itemID)
 					return r;

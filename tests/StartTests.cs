@@ -35,7 +35,6 @@ namespace eBayDesktopAuction.Tests
 			{
 				Assert.True(Helpers.WaitFor(() => Helpers.ServerLog.ToString().Contains("CheckVersion " + version) || program.HasExited, 60000));
 				Assert.False(program.HasExited, program.HasExited ? program.StandardError.ReadToEnd() : "");
-				Assert.False(program.HasExited);
 				// The chooser selects the restored site and saves it again as chosen.
 				Assert.Equal("77", File.ReadAllText(Path.Combine(dir, "site.txt")).Trim('\r', '\n'));
 			}
